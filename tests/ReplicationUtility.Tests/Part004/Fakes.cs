@@ -3,6 +3,7 @@ using System.IO;
 using System.Resources;
 using Expressions;
 using ReplicationUtilite;
+using ReplicationUtilite.ApplicationLayer;
 
 namespace ReplicationUtility.Tests.Part004
 {
@@ -40,5 +41,35 @@ namespace ReplicationUtility.Tests.Part004
         public int GetCodePage() => 1251;
         public IEnumerable<AdditionalFile> GetAdditionalResourceFiles() => AdditionalFiles;
         public IEnumerable<BaseCommunicationCommand> GetCommunicationCommands() => Commands;
+    }
+
+    /// <summary>
+    /// The wizard's main form and port settings page, as the services see them.
+    /// </summary>
+    internal sealed class FakePresenter : IMainPresenter, IPortSettingsPresenter
+    {
+        private int _progress;
+
+        public readonly List<int> Progress = new List<int>();
+
+        public bool NextButtonEnabled { get; set; }
+
+        public int ProgressCurrentValue
+        {
+            get => _progress;
+            set { lock (Progress) Progress.Add(_progress = value); }
+        }
+
+        public int ProgressMaxValue { get; set; }
+        public bool FinishButtonEnabled { get; set; }
+        public string DeviceState { get; set; }
+        public string ConnectingError { get; set; }
+        public string PortName { get; set; }
+        public bool IsPasswordAccess { get; set; }
+        public string Password { get; set; } = string.Empty;
+        public string ErrorMessage { get; set; }
+        public string Error => null;
+        public void UpdatePortDescription(string errorMessage) { }
+        public bool ContainsPortSettingsErrors() => false;
     }
 }
