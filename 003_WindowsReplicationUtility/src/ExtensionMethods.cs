@@ -115,11 +115,10 @@ namespace Windows.ReplicationUtility
 
         public static void SetDefaultCultureForAllThreads(this Thread thread, CultureInfo culture)
         {
-            Type cultureType = typeof(CultureInfo);
-            // Sets private CultureInfo static fields by reflection so that threads with no culture
-            // of their own use this one; this depends on those field names.
-            cultureType.InvokeMember("s_userDefaultCulture", BindingFlags.SetField | BindingFlags.NonPublic | BindingFlags.Static, null, culture, new object[] { culture });
-            cultureType.InvokeMember("s_userDefaultUICulture", BindingFlags.SetField | BindingFlags.NonPublic | BindingFlags.Static, null, culture, new object[] { culture });
+            // Sets the process-wide defaults so that threads with no culture of their own use this
+            // one.
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+            CultureInfo.DefaultThreadCurrentUICulture = culture;
         }
 
         public static Exception GetBaseInnerException(this Exception exception)

@@ -197,12 +197,14 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
             }
 
             var writeFileService = new WriteFileByModbusService(_resourcesRepository);
-            var writeUserProgramProcessor = new WriteUserProgramProcessor(writeFileService, mainPresenter);
+            var writeFileByScpService = new WriteFileByScpService(new ScpConnection(), _resourcesRepository);
+            var canWriteByScp = new CanWriteByScpSpecification(_resourcesRepository);
+            var writeUserProgramProcessor = new WriteUserProgramProcessor(writeFileService, writeFileByScpService, canWriteByScp, mainPresenter);
             // Chain: write firmware, wait for the device to come back, write the user program,
             // then check the device identity after writing.
             var commandProcessor = new CheckDeviceAfterWritingProcessor(readIdentificationService, _taskDelayService,
                 _modbusMasterFactory, new WriteFirmwareProcessor(_resourcesRepository,
-                    _modbusMasterFactory, writeFileService, mainPresenter,
+                    _modbusMasterFactory, writeFileService, writeFileByScpService, mainPresenter, canWriteByScp,
                     new WaitForDeviceThenWriteProcessor(_modbusMasterFactory, readIdentificationService, _taskDelayService,
                         writeUserProgramProcessor),
                     writeUserProgramProcessor));
@@ -231,11 +233,13 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
                     var readIdentificationService = CreateReadDeviceIdentificationServiceByDevice(_device);
 
-                    var writeUserProgramProcessor = new WriteUserProgramProcessor(writeFileService, mainPresenter);
+                    var writeFileByScpService = new WriteFileByScpService(new ScpConnection(), _resourcesRepository);
+                    var canWriteByScp = new CanWriteByScpSpecification(_resourcesRepository);
+                    var writeUserProgramProcessor = new WriteUserProgramProcessor(writeFileService, writeFileByScpService, canWriteByScp, mainPresenter);
 
                     // Same processor chain as the silent Modbus path, but it trusts the
                     // already-stored identification and skips the password check.
-                    var commandProcessor = new CheckDeviceAfterWritingProcessor(readIdentificationService, _taskDelayService, _modbusMasterFactory, new WriteFirmwareProcessor(_resourcesRepository, _modbusMasterFactory, writeFileService, mainPresenter, new WaitForDeviceThenWriteProcessor(_modbusMasterFactory, readIdentificationService, _taskDelayService, writeUserProgramProcessor), writeUserProgramProcessor));
+                    var commandProcessor = new CheckDeviceAfterWritingProcessor(readIdentificationService, _taskDelayService, _modbusMasterFactory, new WriteFirmwareProcessor(_resourcesRepository, _modbusMasterFactory, writeFileService, writeFileByScpService, mainPresenter, canWriteByScp, new WaitForDeviceThenWriteProcessor(_modbusMasterFactory, readIdentificationService, _taskDelayService, writeUserProgramProcessor), writeUserProgramProcessor));
                     return commandProcessor.Handle(new WriteProgramCommand(connection, _device, _resourcesRepository.GetPassword(), null, _device.Identification), token);
 
                 default:
