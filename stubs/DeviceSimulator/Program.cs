@@ -4,7 +4,7 @@
 //   mono DeviceSimulator.exe [--address 1] [--name MX-SIM] [--version 1.0] [--password PW] [--folder DIR]
 //                            [--port N] [--serial PATH] [--param NAME=VALUE]... [--exit-with-stdin]
 //
-// --port 0 takes a free port. Once listening it prints "ready tcp=127.0.0.1:PORT serial=PATH".
+// --address is the Modbus slave address and the Jalmenex address alike. --port 0 takes a free port. Once listening it prints "ready tcp=127.0.0.1:PORT serial=PATH".
 // --param adds a Jalmenex parameter to the table beside dev (= name) and ver (= version).
 // --exit-with-stdin ends the program when its standard input closes (so it dies with its starter).
 using System;
