@@ -43,7 +43,7 @@ namespace ReplicationUtility.Tests.Part004
             var error = await Assert.ThrowsAsync<CommunicationWithDeviceWasLostException>(() =>
                 service.Wait(new ModbusConnection(1, new MxDesCrypter()), device, CancellationToken.None, 10_000));
 
-            Assert.Equal(FakeProject.Text("DeviceWasLost"), error.Message);
+            Assert.Equal(string.Format(FakeProject.Text("DeviceWasLost"), 10), error.Message);
             // Three tries with a pause between each two.
             Assert.Equal(2, delay.Count);
         }

@@ -61,7 +61,7 @@ public class WaitForDeviceService : IWaitForDeviceService
             // below 5000 allows a single try.
             if (attempt-- <= 0)
             {
-                throw new CommunicationWithDeviceWasLostException(Resources.DeviceWasLost);
+                throw new CommunicationWithDeviceWasLostException(string.Format(Resources.DeviceWasLost, ms / 1000));
             }
 
             await _taskDelayService.Delay(5_000, token);
