@@ -5,9 +5,15 @@ using System.Threading;
 using System.Threading.Tasks;
 using Expressions;
 using Expressions.Commands;
+using Jalmenex.MxProtocolCommon.Connections;
+using Jalmenex.MxProtocolCommon.Cryptography;
+using Modbus;
 using ReplicationUtilite;
+using ReplicationUtilite.ApplicationLayer.ContainersVer2;
 using ReplicationUtilite.ApplicationLayer.Series200;
 using ReplicationUtilite.Factories;
+using ReplicationUtilite.Infrastructure.Details;
+using ReplicationUtilite.InfrastructureLayer.ContainersVer2;
 using ReplicationUtility.Tests.Fixtures;
 using TransportLevel;
 using Xunit;
@@ -15,7 +21,7 @@ using Xunit;
 namespace ReplicationUtility.Tests.Part004
 {
     /// <summary>
-    /// The parameter-protocol store over the serial line to the device stand-in.
+    /// Writing over the serial line to the device stand-in: the parameter-protocol store and Modbus files.
     /// </summary>
     [Collection(SerialLineCollection.Name)]
     public class SerialStoreTests
@@ -63,6 +69,31 @@ namespace ReplicationUtility.Tests.Part004
             var requests = _line.Output.Skip(start).Where(line => line.StartsWith("jalmenex")).ToArray();
             Assert.Equal(new[] { "jalmenex W ver=1.0", "jalmenex R ver", "jalmenex R dev", "jalmenex W dev=MX-SIM" }.Take(done + 1),
                 requests);
+        }
+
+        [Theory]
+        [InlineData("secret", true)]
+        [InlineData("wrong", false)]
+        public async Task TheUserProgramIsWrittenOnlyWithTheDevicesPassword(string password, bool written)
+        {
+            var project = new FakeProject { UserProgram = Enumerable.Range(0, 450).Select(i => (byte)i).ToArray() };
+            using (_line.Restart(password: "secret"))
+            using (var serialPort = new SerialPort(SerialLineFixture.PortName) { ReadTimeout = 1000, BaudRate = 9600 })
+            using (var master = await new ModbusMasterFactory(serialPort).CreateByDevice(new Device(16), CancellationToken.None))
+            {
+                var write = new WriteFileByModbusService(project).WriteUserProgram(master,
+                    new SerialPortConnection(new ModbusConnection(1, new MxDesCrypter()), serialPort), password,
+                    new FakePresenter(), CancellationToken.None);
+
+                if (written)
+                {
+                    await write;
+                    Assert.Equal(project.UserProgram, System.IO.File.ReadAllBytes(System.IO.Path.Combine(_line.Folder, "65520.bin")));
+                }
+                else
+                    await Assert.ThrowsAsync<SlaveException>(() => write);
+                Assert.False(serialPort.IsOpen);
+            }
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace ReplicationUtilite.ApplicationLayer.ContainersVer2
 {
     /// <summary>
-    /// Exception type for a rejected device password; nothing in these files throws it.
+    /// Exception type for a rejected device password.
     /// </summary>
     [Serializable]
     public class EnteredWrongPasswordException : Exception

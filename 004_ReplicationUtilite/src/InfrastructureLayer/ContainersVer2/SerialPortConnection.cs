@@ -56,8 +56,8 @@ namespace ReplicationUtilite.InfrastructureLayer.ContainersVer2
             _serialPort.Open();
             var task = _connection.WriteFile(file, master, register, password, token, progressReporter);
             // With no continuation options the port closes whether the transfer succeeded or
-            // failed.
-            return task.ContinueWith(t => _serialPort.Close(),
+            // failed; a failure is then passed on.
+            return task.ContinueWith(t => { _serialPort.Close(); t.GetAwaiter().GetResult(); },
                 token, TaskContinuationOptions.None, GetSynchronizationContextScheduler());         
         }
 
