@@ -111,14 +111,14 @@ public sealed class StartPollingDeviceService
         // Ethernet leaves the serial port alone; over the serial line the round holds the port
         // through the agent, so a queued store waits for the round to end.
         var serial = _device.ConnectionType == ConnectionType.SerialPort;
-        if (serial)
-        {
-            if (!_serialPort.IsOpen) _serialPort.PortName = _portSettingsPresenter.PortName;
-            _transmitterAgent.OpenPort();
-        }
-
         try
         {
+            if (serial)
+            {
+                if (!_serialPort.IsOpen) _serialPort.PortName = _portSettingsPresenter.PortName;
+                _transmitterAgent.OpenPort();
+            }
+
             switch (_resourcesRepository.GetDeviceContainersVersion())
             {
                 case 0:

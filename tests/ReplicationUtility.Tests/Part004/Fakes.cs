@@ -1,9 +1,15 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Ports;
 using System.Resources;
+using System.Threading;
+using System.Threading.Tasks;
 using Expressions;
 using ReplicationUtilite;
 using ReplicationUtilite.ApplicationLayer;
+using ReplicationUtilite.ApplicationLayer.ContainersVer2;
+using ReplicationUtilite.Infrastructure.Details;
+using TransportLevel;
 
 namespace ReplicationUtility.Tests.Part004
 {
@@ -71,5 +77,32 @@ namespace ReplicationUtility.Tests.Part004
         public string Error => null;
         public void UpdatePortDescription(string errorMessage) { }
         public bool ContainsPortSettingsErrors() => false;
+    }
+
+    internal sealed class ShortDelay : ITaskDelayService, IDelayTimer
+    {
+        public Task Delay(int ms, CancellationToken token) => Task.Delay(20, token);
+    }
+
+    internal static class Polling
+    {
+        /// <summary>
+        /// Polls the device as the port settings page does until Next is enabled (at most 10 s), then stops.
+        /// </summary>
+        public static async Task UntilNextEnabled(FakeProject project, FakePresenter presenter, Device device,
+            SerialPort serialPort)
+        {
+            var service = new StartPollingDeviceService(new TransmitterAgent(new RequestResponseCommunication(serialPort)),
+                serialPort, new VerifyDeviceService(project, new ReadDeviceIdentificationService(),
+                    new ReadJalmenexDeviceIdentificationService()), presenter, project,
+                new ModbusMasterFactory(serialPort), new ShortDelay());
+            using (var cancellation = new CancellationTokenSource())
+            {
+                var polling = service.Start(device, presenter, cancellation.Token);
+                for (var i = 0; i < 500 && !presenter.NextButtonEnabled; i++) await Task.Delay(20);
+                cancellation.Cancel();
+                await polling;
+            }
+        }
     }
 }

@@ -95,5 +95,23 @@ namespace ReplicationUtility.Tests.Part004
                 Assert.False(serialPort.IsOpen);
             }
         }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public async Task PollingVerifiesTheDeviceOnThePresentersPort(int containersVersion)
+        {
+            var project = new FakeProject { ContainersVersion = containersVersion };
+            var presenter = new FakePresenter { PortName = SerialLineFixture.PortName };
+            var device = new Device(16);
+            using (var serialPort = new SerialPort { ReadTimeout = 1000, BaudRate = 9600 })
+            {
+                await Polling.UntilNextEnabled(project, presenter, device, serialPort);
+
+                Assert.True(presenter.NextButtonEnabled);
+                Assert.Equal(new ReplicationUtilite.DomainLayer.DeviceIdentification("MX-SIM", "1.0"), device.Identification);
+                Assert.False(serialPort.IsOpen);
+            }
+        }
     }
 }

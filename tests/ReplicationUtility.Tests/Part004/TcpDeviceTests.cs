@@ -23,11 +23,6 @@ namespace ReplicationUtility.Tests.Part004
     /// </summary>
     public class TcpDeviceTests
     {
-        private sealed class NoDelay : ITaskDelayService, IDelayTimer
-        {
-            public Task Delay(int ms, CancellationToken token) => Task.FromResult(0);
-        }
-
         private readonly FakeProject _project = new FakeProject();
         private readonly FakePresenter _presenter = new FakePresenter();
         private readonly ModbusMasterFactory _masterFactory = new ModbusMasterFactory(new SerialPort());
@@ -74,18 +69,10 @@ namespace ReplicationUtility.Tests.Part004
         public async Task PollingEnablesNextOnceTheDeviceIsVerifiedAndStopsWhenCancelled()
         {
             using (var standIn = TcpDeviceFixture.Start())
-            using (var cancellation = new CancellationTokenSource())
             {
                 var device = OnTcp(standIn);
-                var service = new StartPollingDeviceService(
-                    new TransmitterAgent(new TransportLevel.RequestResponseCommunication(new SerialPort())),
-                    new SerialPort(), new VerifyDeviceService(_project, new ReadDeviceIdentificationService(),
-                        new ReadJalmenexDeviceIdentificationService()), _presenter, _project, _masterFactory, new NoDelay());
 
-                var polling = service.Start(device, _presenter, cancellation.Token);
-                for (var i = 0; i < 500 && !_presenter.NextButtonEnabled; i++) await Task.Delay(20);
-                cancellation.Cancel();
-                await polling;
+                await Polling.UntilNextEnabled(_project, _presenter, device, new SerialPort());
 
                 Assert.True(_presenter.NextButtonEnabled);
                 Assert.Equal(string.Empty, _presenter.ConnectingError);
@@ -102,7 +89,7 @@ namespace ReplicationUtility.Tests.Part004
             {
                 _project.FirmwareVersion = projectVersion;
                 _project.AdditionalFiles.Add(new AdditionalFile(0x2000, new byte[300], "extra.bin"));
-                var delay = new NoDelay();
+                var delay = new ShortDelay();
                 var read = new ReadDeviceIdentificationService();
                 var writeFile = new WriteFileByModbusService(_project);
                 var writeByScp = new WriteFileByScpService(new ScpConnection(), _project);

@@ -24,9 +24,9 @@ public sealed class ReadDeviceIdentificationBySerialPortService : IReadDeviceIde
     public async Task<DeviceIdentification> ReadByModbus(IModbusMaster master, IModbusConnection connection,
         CancellationToken token)
     {
-        _transmitter.OpenPort();
         try
         {
+            _transmitter.OpenPort();
             return await _readDeviceIdentification.ReadByModbus(master, connection, token);
         }
         finally

@@ -32,9 +32,9 @@ public sealed class StoreProjectToDeviceService
             _mainPresenter.ProgressMaxValue = commands.Count;
             _mainPresenter.ProgressCurrentValue = 0;
         });
-        transmitter.OpenPort();
         try
         {
+            transmitter.OpenPort();
             for (var i = 0; i < commands.Count; i++)
             {
                 token.ThrowIfCancellationRequested();
