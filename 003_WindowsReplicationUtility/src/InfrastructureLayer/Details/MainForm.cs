@@ -90,12 +90,13 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
             var color = _viewModel.CurrentCaptionColor;
             RunOnUiThread(() =>
                 {
-                    this.captionBox.SelectionStart = this.captionBox.TextLength;
-                    this.captionBox.SelectionLength = 0;
+                    var start = this.captionBox.TextLength;
+                    this.captionBox.AppendText(text);
+                    this.captionBox.Select(start, this.captionBox.TextLength - start);
                     this.captionBox.SelectionFont = font ?? this.captionBox.Font;
                     this.captionBox.SelectionIndent = indent;
                     this.captionBox.SelectionColor = color.IsEmpty ? this.captionBox.ForeColor : color;
-                    this.captionBox.SelectedText = text;
+                    this.captionBox.Select(this.captionBox.TextLength, 0);
                 });
         }
 
@@ -195,7 +196,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
             this.pagePanel.Dock = System.Windows.Forms.DockStyle.Fill;
             this.pagePanel.Location = new System.Drawing.Point(0, 72);
             this.pagePanel.Name = "pagePanel";
-            this.pagePanel.Size = new System.Drawing.Size(484, 257);
+            this.pagePanel.Size = new System.Drawing.Size(484, 317);
             this.pagePanel.TabIndex = 1;
 // 
 // bottomPanel
@@ -206,7 +207,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
             this.bottomPanel.Controls.Add(this.finishButton);
             this.bottomPanel.Controls.Add(this.cancelButton);
             this.bottomPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
-            this.bottomPanel.Location = new System.Drawing.Point(0, 329);
+            this.bottomPanel.Location = new System.Drawing.Point(0, 389);
             this.bottomPanel.Name = "bottomPanel";
             this.bottomPanel.Size = new System.Drawing.Size(484, 72);
             this.bottomPanel.TabIndex = 2;
@@ -223,7 +224,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
 // backButton
 // 
             this.backButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.backButton.Location = new System.Drawing.Point(154, 37);
+            this.backButton.Location = new System.Drawing.Point(104, 37);
             this.backButton.Name = "backButton";
             this.backButton.Size = new System.Drawing.Size(100, 25);
             this.backButton.TabIndex = 1;
@@ -231,17 +232,17 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
 // nextButton
 // 
             this.nextButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.nextButton.Location = new System.Drawing.Point(260, 37);
+            this.nextButton.Location = new System.Drawing.Point(210, 37);
             this.nextButton.Name = "nextButton";
-            this.nextButton.Size = new System.Drawing.Size(100, 25);
+            this.nextButton.Size = new System.Drawing.Size(150, 25);
             this.nextButton.TabIndex = 2;
 // 
 // finishButton
 // 
             this.finishButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.finishButton.Location = new System.Drawing.Point(260, 37);
+            this.finishButton.Location = new System.Drawing.Point(210, 37);
             this.finishButton.Name = "finishButton";
-            this.finishButton.Size = new System.Drawing.Size(100, 25);
+            this.finishButton.Size = new System.Drawing.Size(150, 25);
             this.finishButton.TabIndex = 3;
             this.finishButton.Visible = false;
 // 
@@ -257,7 +258,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
 // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(484, 401);
+            this.ClientSize = new System.Drawing.Size(484, 461);
             this.Controls.Add(this.pagePanel);
             this.Controls.Add(this.bottomPanel);
             this.Controls.Add(this.captionBox);
