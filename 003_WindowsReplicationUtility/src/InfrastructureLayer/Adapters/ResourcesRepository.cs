@@ -166,13 +166,11 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
             return Convert.ToInt32(_projectResourceManager.GetObject("ContainersVersion"));
         }
 
-        private const string IsScpProtocolSupportedResourceName = "IsScpProtocolSupported";
-
         public bool GetIsScpSupported()
         {
             // A missing resource means the project is written over Modbus; a present one may be a
             // flag or its text ("True"/"False").
-            object value = _projectResourceManager.GetObject(IsScpProtocolSupportedResourceName);
+            object value = _projectResourceManager.GetObject(Constants.IsScpProtocolSupported);
             return value != null && Convert.ToBoolean(value);
         }
     }
