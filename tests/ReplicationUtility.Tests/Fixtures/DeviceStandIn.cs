@@ -77,18 +77,24 @@ namespace ReplicationUtility.Tests.Fixtures
 
         protected void Stop()
         {
-            if (_process == null) return;
+            Kill(_process);
+            _process = null;
+        }
+
+        /// <summary>Stops a started process by its id and releases it; nothing when it is null or already gone.</summary>
+        public static void Kill(Process process)
+        {
+            if (process == null) return;
             try
             {
-                Process.GetProcessById(_process.Id).Kill();
-                _process.WaitForExit(5000);
+                Process.GetProcessById(process.Id).Kill();
+                process.WaitForExit(5000);
             }
             catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
             {
                 // Already gone.
             }
-            _process.Dispose();
-            _process = null;
+            process.Dispose();
         }
 
         public virtual void Dispose()

@@ -72,19 +72,8 @@ namespace ReplicationUtility.Tests.Fixtures
         public override void Dispose()
         {
             base.Dispose();
-            if (_socat != null)
-            {
-                try
-                {
-                    Process.GetProcessById(_socat.Id).Kill();
-                    _socat.WaitForExit(5000);
-                }
-                catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
-                {
-                }
-                _socat.Dispose();
-                _socat = null;
-            }
+            Kill(_socat);
+            _socat = null;
             File.Delete(_comPath);
             try { Directory.Delete(_lineFolder, true); } catch (IOException) { }
         }

@@ -36,18 +36,20 @@ namespace ReplicationUtility.Tests.Part003
                     var outputText = process.StandardOutput.ReadToEndAsync();
                     if (!process.WaitForExit(60000)) process.Kill();
                     Assert.True(process.HasExited && outputText.Wait(5000), "still running: " + outputText.Result + errorText.Result);
+                    // Mono's X11 layer may print this notice on some starts; it is not the program's output.
+                    var errors = errorText.Result.Replace("Could not set X locale modifiers\n", "");
                     var output = outputText.Result.Split('\n').Select(line => line.Trim()).Where(line => line != "").ToArray();
 
                     var userProgram = Path.Combine(standIn.Folder, "65520.bin");
                     if (error != null)
                     {
                         Assert.Equal(1, process.ExitCode);
-                        Assert.Equal(Resources.ResourceManager.GetString(error), errorText.Result.Trim());
+                        Assert.Equal(Resources.ResourceManager.GetString(error), errors.Trim());
                         Assert.False(File.Exists(userProgram));
                         return;
                     }
                     Assert.Equal(0, process.ExitCode);
-                    Assert.Equal("", errorText.Result);
+                    Assert.Equal("", errors);
                     Assert.Equal("progressMaxValue=100", output.First());
                     Assert.Equal("progressValue=100", output.Last());
                     Assert.Equal(new ResourcesRepository(new ProjectResourceManagerProxy()).GetUserProgramStream(), File.ReadAllBytes(userProgram));

@@ -45,10 +45,7 @@ namespace ReplicationUtility.Tests.Scp
 
         public void Dispose()
         {
-            if (_sshd == null) return;
-            try { Process.GetProcessById(_sshd.Id).Kill(); _sshd.WaitForExit(5000); }
-            catch (ArgumentException) { }
-            _sshd.Dispose();
+            Fixtures.DeviceStandIn.Kill(_sshd);
         }
     }
 }
