@@ -54,6 +54,6 @@ public class StringConverter : BaseSimpleTypeConverter<string>
             }
             bytes = bytes.Concat(pad).ToArray();
         }
-        return bytes;
+        return bytes.Take(_dataLength).ToArray();
     }
 }

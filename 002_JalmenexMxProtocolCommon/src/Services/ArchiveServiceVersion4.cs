@@ -53,7 +53,13 @@ namespace Jalmenex.MxProtocolCommon.Services
                                  return;
                              }
 
-                             // The file count is taken from the size of the index file.
+                             // The file count is taken from the size of the index file; with none
+                             // there is nothing to read.
+                             if (ArchiveFilesCount(t.Result) == 0)
+                             {
+                                 taskSource.TrySetResult(resultArchive.ToArray());
+                                 return;
+                             }
                              ReadArchivePart(master, ArchiveFilesCount(t.Result), taskSource, resultArchive, password);
                          });
 
@@ -93,9 +99,6 @@ namespace Jalmenex.MxProtocolCommon.Services
                                      else
                                          resultArchive.AddRange(t.Result);
 
-                                     // With filesCount zero, the first file is still read before
-                                     // the completion is set, because the check comes after the
-                                     // read.
                                      if (++currentFileIndex >= filesCount)
                                      {
                                          taskCompletionSource.TrySetResult(resultArchive.ToArray());
@@ -120,7 +123,8 @@ namespace Jalmenex.MxProtocolCommon.Services
                 // Entries are read until the parser reports the end of the stream.
                 while(!_parser.IsEndOfData(stream))
                 {
-                    entries.Add(CreateEntry(_parser.ReadFields(stream)));
+                    var entry = CreateEntry(_parser.ReadFields(stream));
+                    if (entry != null) entries.Add(entry);
                 }
             }
             return entries;
@@ -130,7 +134,7 @@ namespace Jalmenex.MxProtocolCommon.Services
         {
             // Field order is expected to be timestamp, hex status, hex value, event code.
             var dateMoment = (DateTime)rawEntry[0];
-            // If the status is not valid hex, null is returned and it is still added to the list.
+            // If the status is not valid hex, null is returned and the entry is left out.
             if (!int.TryParse(rawEntry[1].ToString(),
                 NumberStyles.AllowHexSpecifier,
                 CultureInfo.CurrentCulture, out var status))

@@ -55,8 +55,8 @@ namespace Jalmenex.MxProtocolCommon.Services
         }
 
         /// <summary>
-        /// The first line is parsed as an XML declaration, and its first attribute is taken as the
-        /// encoding name. If this fails, code page 1251 is used.
+        /// The first line is read as an XML declaration (or element), and its encoding attribute is
+        /// taken as the encoding name. If this fails, code page 1251 is used.
         /// </summary>
         private Encoding GetFileEncoding(byte[] file)
         {
@@ -65,9 +65,11 @@ namespace Jalmenex.MxProtocolCommon.Services
                 string firstLine = fieldsReader.ReadLine();
                 try
                 {
-                    var xml = new XmlDocument();
-                    xml.LoadXml(firstLine);
-                    return Encoding.GetEncoding(xml.FirstChild.Attributes[0].Value);
+                    using (var xml = XmlReader.Create(new StringReader(firstLine)))
+                    {
+                        xml.Read();
+                        return Encoding.GetEncoding(xml.GetAttribute("encoding"));
+                    }
                 }
                 catch (Exception)
                 {

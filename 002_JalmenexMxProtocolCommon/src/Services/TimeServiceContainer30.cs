@@ -126,8 +126,8 @@ namespace Jalmenex.MxProtocolCommon.Services
 
         private Task WriteTimeZoneOffset(IModbusMaster master, IMxTime time)
         {
-            // With no zone size there is nothing to write, so a completed task is returned.
-            if (_timeZoneValueSize == null)
+            // With no zone address or size there is nothing to write, so a completed task is returned.
+            if (_timeZoneAddress == null || _timeZoneValueSize == null)
             {
                 var temp = new TaskCompletionSource<bool>();
                 temp.SetResult(true);

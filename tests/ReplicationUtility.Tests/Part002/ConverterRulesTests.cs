@@ -65,11 +65,12 @@ namespace ReplicationUtility.Tests.Part002
         }
 
         [Fact]
-        public void String_IsZeroPaddedToItsLengthAndReadBackWithoutControlCharacters()
+        public void String_IsZeroPaddedOrCutToItsLengthAndReadBackWithoutControlCharacters()
         {
             var converter = new StringConverter(6);
 
             Assert.Equal(new byte[] { 0x41, 0x42, 0, 0, 0, 0 }, converter.ConvertBack("AB"));
+            Assert.Equal(new byte[] { 0x41, 0x42, 0x43, 0x44, 0x45, 0x46 }, converter.ConvertBack("ABCDEFGH"));
             Assert.Equal("AB", converter.Convert(new byte[] { 0x41, 0x02, 0x42, 0, 0, 0 }));
         }
 

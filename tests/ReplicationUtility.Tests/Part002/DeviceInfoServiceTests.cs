@@ -35,8 +35,8 @@ namespace ReplicationUtility.Tests.Part002
         }
 
         [Theory]
-        [InlineData("<?xml version=\"1.0\" encoding=\"windows-1251\"?>", 1251, "Прибор-1")] // a declaration alone does not load: 1251
-        [InlineData("<status encoding=\"ibm850\"/>", 850, "Zähler-1")] // the header's first attribute names the encoding
+        [InlineData("<?xml version=\"1.0\" encoding=\"utf-8\"?>", 65001, "Zähler-1")] // the declaration names the encoding
+        [InlineData("Name;Value;Quality", 1251, "Прибор-1")] // no XML header: 1251
         public async Task ReadInformation_ParsesTheStatusFileRows(string header, int codePage, string deviceName)
         {
             var text = header + "\r\nDevice name;" + deviceName + ";OK\r\nTime;0000000A;OK\r\nUptime;12 h;Good\r\n"

@@ -114,10 +114,13 @@ namespace ReplicationUtility.Tests.Part002
         {
             var zone = zoneMinutes == null ? null
                 : TimeZoneInfo.CreateCustomTimeZone("test", TimeSpan.FromMinutes(zoneMinutes.Value), "test", "test");
-            var service = new TimeServiceContainer30(_connection, 0x0400, 0x0400, zoneMinutes == null ? (ushort?)null : 0x0402, 0x0410, 4, 4, zoneMinutes == null ? (int?)null : 2);
+            // Without a zone address the zone is neither read nor written, though its size is given.
+            var service = new TimeServiceContainer30(_connection, 0x0400, 0x0400, zoneMinutes == null ? (ushort?)null : 0x0402, 0x0410, 4, 4, 2);
             var time = new DateTime(2024, 5, 1, 8, 0, 0);
 
-            await service.SetTime(_master, new MxTime(time, zone));
+            var set = service.SetTime(_master, new MxTime(time, zone));
+            Assert.Same(set, await Task.WhenAny(set, Task.Delay(10000)));
+            await set;
             var read = await service.GetTime(_master);
 
             Assert.Equal(time.AddSeconds(3), read.DateTime);
