@@ -47,8 +47,10 @@ namespace Windows.ReplicationUtility
             timer = new Timer(param =>
                                   {
                                       // The timer is one-shot (period Infinite), so it is disposed
-                                      // as soon as it fires.
-                                      timer.Dispose();
+                                      // as soon as it fires; with a very short delay it can fire
+                                      // before the variable is assigned.
+                                      if (timer != null)
+                                          timer.Dispose();
                                       // The registration may still be default if the timer fires
                                       // before Register returns.
                                       if (registration != default(CancellationTokenRegistration))

@@ -1,7 +1,7 @@
 // Stand-in for the framework's System.Management (WMI), which Mono does not implement. Only what the
 // program calls: a searcher answering "SELECT * FROM Win32_SerialPort" with the machine's serial
 // ports as SerialPort.GetPortNames() lists them, each with DeviceID, Description, ProviderType,
-// Status and a MOF text.
+// Status and a MOF text. Nothing here holds a system resource, so Dispose has nothing to release.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace System.Management
         Mof
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _className;
 
@@ -35,6 +35,10 @@ namespace System.Management
             return new ManagementObjectCollection(SerialPort.GetPortNames().Distinct().OrderBy(name => name).Select(CreateSerialPort));
         }
 
+        public void Dispose()
+        {
+        }
+
         private static ManagementBaseObject CreateSerialPort(string portName)
         {
             var path = Path.IsPathRooted(portName) ? portName : null;
@@ -50,7 +54,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementBaseObject> _objects;
 
@@ -63,9 +67,13 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         private readonly string _className;
         private readonly IDictionary<string, object> _properties;
@@ -94,6 +102,10 @@ namespace System.Management
             foreach (var property in _properties.OrderBy(item => item.Key, StringComparer.Ordinal))
                 text.Append('\t').Append(property.Key).Append(" = \"").Append(Convert.ToString(property.Value).Replace("\\", "\\\\").Replace("\"", "\\\"")).Append("\";\n");
             return text.Append("};\n").ToString();
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

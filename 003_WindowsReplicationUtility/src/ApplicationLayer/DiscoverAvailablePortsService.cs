@@ -10,8 +10,10 @@ namespace Windows.ReplicationUtility.ApplicationLayer
         {
             // Queries WMI for every serial port; each one found is stored in the repository, so an
             // empty result leaves the repository unchanged.
-            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort");
-            foreach (ManagementBaseObject managementObject in searcher.Get())
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort"))
+            using (var managementObjects = searcher.Get())
+            foreach (ManagementBaseObject managementObject in managementObjects)
+            using (managementObject)
             {
                 string deviceId = managementObject["DeviceID"].ToString();
                 // The display text puts name, description, provider type and status on indented

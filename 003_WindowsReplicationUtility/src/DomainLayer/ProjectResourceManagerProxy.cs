@@ -30,8 +30,8 @@ namespace Windows.ReplicationUtility.DomainLayer
                 // construction.
                 if (stream == null)
                     throw new InvalidOperationException();
-                var resourceReader = new ResourceReader(stream);
-                _resourceDictionary = resourceReader.GetDictionaryEntries().ToDictionary(key => key.Key.ToString(), element => element.Value);
+                using (var resourceReader = new ResourceReader(stream))
+                    _resourceDictionary = resourceReader.GetDictionaryEntries().ToDictionary(key => key.Key.ToString(), element => element.Value);
             }
 
             object result;

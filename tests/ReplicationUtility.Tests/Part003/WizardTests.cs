@@ -121,6 +121,35 @@ namespace ReplicationUtility.Tests.Part003
                     Assert.False(File.Exists(Path.Combine(standIn.Folder, "65520.bin")));
                     Assert.Empty(wizard.Messages);
                     Assert.False(wizard.Closed);
+                    Assert.False(wizard.Main.ProgressVisibled);
+                    Assert.True(wizard.Main.FinishButtonEnabled);
+                }
+            });
+        }
+
+        [Fact]
+        public void LeavingThePortSettingsPageStopsItsPollingAlsoAfterAQuickReturn()
+        {
+            UiThread.Run(() =>
+            {
+                using (var standIn = TcpDeviceFixture.Start())
+                using (var wizard = new Wizard())
+                {
+                    ToLoadPageOnEthernet(wizard, standIn);
+                    wizard.Main.OnBack();
+                    Wizard.WaitUntil(() => wizard.Main.NextButtonEnabled, "Next on the port settings page");
+                    // Back and Next in one go: the first polling winds up only after the second has begun.
+                    wizard.Main.OnBack();
+                    wizard.Main.OnNext();
+                    Wizard.WaitUntil(() => wizard.Main.NextButtonEnabled, "Next again");
+
+                    wizard.Main.OnBack();
+                    var watch = System.Diagnostics.Stopwatch.StartNew();
+                    Wizard.WaitUntil(() => watch.ElapsedMilliseconds > 1500, "the last round");
+                    var polls = standIn.Output.Length;
+                    Wizard.WaitUntil(() => watch.ElapsedMilliseconds > 4000, "a while");
+
+                    Assert.Equal(polls, standIn.Output.Length);
                 }
             });
         }

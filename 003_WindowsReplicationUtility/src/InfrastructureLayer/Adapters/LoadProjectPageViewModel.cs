@@ -79,9 +79,9 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
                     mainViewModel.CloseForm();
                 }, _cancellationTokenSource.Token, TaskContinuationOptions.OnlyOnRanToCompletion, taskSheduler);
 
-                // NotOnRanToCompletion also fires on cancellation, where t.Exception is null; the
-                // continuations share the same token, so once it is cancelled they do not run at
-                // all.
+                // NotOnRanToCompletion also fires on cancellation, where t.Exception is null; this
+                // continuation and the one above share the same token, so once it is cancelled they
+                // do not run at all.
                 storeTask.ContinueWith(t =>
                 {
                     var exception = t.Exception.Flatten().GetBaseException();
@@ -96,14 +96,13 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
                             Forms.MessageBoxIcon.Warning);
                 }, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnRanToCompletion, taskSheduler);
 
-                // Runs after every outcome to restore the buttons, but it is skipped too if the
-                // token was cancelled, leaving the progress shown and Finish disabled.
+                // Runs after every outcome, cancellation included, to restore the buttons.
                 storeTask.ContinueWith(t =>
                 {
                     mainViewModel.ProgressVisibled = false;
                     mainViewModel.FinishButtonEnabled = true;
                     _cancellationTokenSource.Dispose();
-                }, _cancellationTokenSource.Token, TaskContinuationOptions.None, taskSheduler);
+                }, CancellationToken.None, TaskContinuationOptions.None, taskSheduler);
             });
 
             base.OnFinishPage(mainViewModel);

@@ -336,7 +336,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
                     {
                         // A new source is created on each activation, because the previous one is
                         // disposed when its polling task ends.
-                        this._cancellationTokenSource = new CancellationTokenSource();
+                        var cancellationTokenSource = this._cancellationTokenSource = new CancellationTokenSource();
 
                         // While polling runs, a change to the TCP settings restarts it. A faulted
                         // restart puts its innermost exception message into ConnectingError on the
@@ -351,13 +351,13 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
                                         TaskScheduler.FromCurrentSynchronizationContext());
                                 });
 
-                        // When polling finishes for any reason, the token source and the event
+                        // When polling finishes for any reason, its own token source and the event
                         // handler are released, so a later TCP settings event no longer restarts
                         // polling from this page.
-                        this._startPollingDevice.Start(_device, mainViewModel, this._cancellationTokenSource.Token)
+                        this._startPollingDevice.Start(_device, mainViewModel, cancellationTokenSource.Token)
                             .ContinueWith(t =>
                                 {
-                                    this._cancellationTokenSource.Dispose();
+                                    cancellationTokenSource.Dispose();
                                     registration.Dispose();
                                 });
                     });
