@@ -26,7 +26,8 @@ namespace ReplicationUtilite
             // token is already cancelled.
             timer = new Timer(a =>
             {
-                timer.Dispose();
+                // Covers a timer that fires before the assignment completes, as with delay 0.
+                if (timer != null) timer.Dispose();
                 // The timer can fire before Register returns; the registration is then still
                 // default and is skipped.
                 if (registration != default(CancellationTokenRegistration)) registration.Dispose();

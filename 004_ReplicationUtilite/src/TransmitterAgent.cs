@@ -33,10 +33,14 @@ namespace ReplicationUtilite
         /// </summary>
         public void RegisterLazyAction(Action action)
         {
-            if (Thread.VolatileRead(ref _isOpenPort) == 0)
-                action();
-            else
-                _actions.Enqueue(action);
+            // The check and the enqueue are one step against ClosePort's drain, under the queue's lock.
+            lock (_actions)
+            {
+                if (Thread.VolatileRead(ref _isOpenPort) == 0)
+                    action();
+                else
+                    _actions.Enqueue(action);
+            }
         }
 
         public void OpenPort()
@@ -53,7 +57,8 @@ namespace ReplicationUtilite
             // closed.
             _syncContext.Post(a =>
             {
-                while (_actions.Count > 0) _actions.Dequeue()();
+                lock (_actions)
+                    while (_actions.Count > 0) _actions.Dequeue()();
             }, null);
         }
 
@@ -65,7 +70,8 @@ namespace ReplicationUtilite
         public void Dispose()
         {
             if (_disposed) return;
-            _actions.Clear();
+            lock (_actions)
+                _actions.Clear();
             _disposed = true;
         }
     }

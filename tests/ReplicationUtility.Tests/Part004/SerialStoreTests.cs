@@ -96,6 +96,23 @@ namespace ReplicationUtility.Tests.Part004
             }
         }
 
+        [Fact]
+        public async Task ACancelledFileTransferStillClosesThePort()
+        {
+            using (var serialPort = new SerialPort(SerialLineFixture.PortName) { ReadTimeout = 1000, BaudRate = 9600 })
+            using (var master = await new ModbusMasterFactory(serialPort).CreateByDevice(new Device(16), CancellationToken.None))
+            using (var cancelled = new CancellationTokenSource())
+            {
+                cancelled.Cancel();
+                var connection = new SerialPortConnection(new ModbusConnection(1, new MxDesCrypter()), serialPort);
+
+                await Assert.ThrowsAnyAsync<Exception>(() => connection.ReadFile(master, 65520, null, cancelled.Token));
+                Assert.False(serialPort.IsOpen);
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => connection.WriteFile(new byte[10], master, 65520, null, cancelled.Token));
+                Assert.False(serialPort.IsOpen);
+            }
+        }
+
         [Theory]
         [InlineData(1)]
         [InlineData(2)]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -65,12 +66,19 @@ namespace ReplicationUtility.Tests.Scp
         {
             public int Calls;
             public int Failures;
+            public readonly List<string> Sent = new List<string>();
 
             public Task WriteFile(string fileName, Stream fileStream, string targetFolder, string host, int port, string username,
                 string password, CancellationToken cancellationToken, Action<long> onUploading = null)
             {
                 Assert.Equal("superkey", password);
-                return ++Calls <= Failures ? Task.FromException(new IOException("unreachable")) : Task.CompletedTask;
+                if (++Calls <= Failures)
+                {
+                    fileStream.ReadByte(); // the failure comes after the first byte has gone
+                    return Task.FromException(new IOException("unreachable"));
+                }
+                Sent.Add(new StreamReader(fileStream).ReadToEnd());
+                return Task.CompletedTask;
             }
         }
 
@@ -88,6 +96,7 @@ namespace ReplicationUtility.Tests.Scp
             var retried = new FailingConnection { Failures = 2 };
             await new WriteFileByScpService(retried, ScpPayload()).WriteFirmware("", "127.0.0.1", new Presenter(), CancellationToken.None);
             Assert.Equal(5, retried.Calls);
+            Assert.Equal("stopProgramm", retried.Sent[0]); // the retry sends the whole file again
 
             var lost = new FailingConnection { Failures = int.MaxValue };
             var error = await Assert.ThrowsAsync<CommunicationWithDeviceWasLostException>(() =>

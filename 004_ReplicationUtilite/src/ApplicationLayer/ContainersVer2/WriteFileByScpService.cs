@@ -121,13 +121,13 @@ public class WriteFileByScpService : IWriteFileByScpService
         token.ThrowIfCancellationRequested();
         // Two retries wait 2 s and then 5 s; a third failure ends the write.
         var timeouts = new[] { 2_000, 5_000 };
-        // Rewinds the stream so a retry resends the whole file.
-        if (fileStream.CanSeek)
-            fileStream.Seek(0, SeekOrigin.Begin);
         var attempts = 0;
         while (true)
         {
             int delay;
+            // Rewinds the stream so a retry resends the whole file.
+            if (fileStream.CanSeek)
+                fileStream.Seek(0, SeekOrigin.Begin);
             try
             {
                 password = string.IsNullOrEmpty(password) ? DefaultPassword : password;

@@ -55,10 +55,10 @@ namespace ReplicationUtilite.InfrastructureLayer.ContainersVer2
             // must not overlap.
             _serialPort.Open();
             var task = _connection.WriteFile(file, master, register, password, token, progressReporter);
-            // With no continuation options the port closes whether the transfer succeeded or
-            // failed; a failure is then passed on.
+            // With no continuation options and no token the port closes whether the transfer
+            // succeeded, failed or was cancelled; a failure is then passed on.
             return task.ContinueWith(t => { _serialPort.Close(); t.GetAwaiter().GetResult(); },
-                token, TaskContinuationOptions.None, GetSynchronizationContextScheduler());         
+                CancellationToken.None, TaskContinuationOptions.None, GetSynchronizationContextScheduler());         
         }
 
         public Task<byte[]> ReadFile(IModbusMaster master, ushort register, string password = null,
@@ -73,7 +73,7 @@ namespace ReplicationUtilite.InfrastructureLayer.ContainersVer2
                     // an AggregateException.
                     return t.Result;
                 },
-                token, TaskContinuationOptions.None, GetSynchronizationContextScheduler());
+                CancellationToken.None, TaskContinuationOptions.None, GetSynchronizationContextScheduler());
         }
 
         /// <summary>
