@@ -55,12 +55,13 @@ namespace Jalmenex.MxProtocolCommon.Services
 
                              // The file count is taken from the size of the index file; with none
                              // there is nothing to read.
-                             if (ArchiveFilesCount(t.Result) == 0)
+                             var filesCount = ArchiveFilesCount(t.Result);
+                             if (filesCount == 0)
                              {
                                  taskSource.TrySetResult(resultArchive.ToArray());
                                  return;
                              }
-                             ReadArchivePart(master, ArchiveFilesCount(t.Result), taskSource, resultArchive, password);
+                             ReadArchivePart(master, filesCount, taskSource, resultArchive, password);
                          });
 
             return taskSource.Task;
