@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JalmenexP = TransportLevel.JalmenexProtocol;
 
 using ITransmitter = TransportLevel.ITransmitter;
 

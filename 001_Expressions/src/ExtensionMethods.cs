@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Resources;
-using JalmenexP = TransportLevel.JalmenexProtocol;
 
 namespace Expressions
 {

@@ -66,7 +66,7 @@ namespace Expressions
 
             // Same request as the unchecked write; only the handling of the reply differs.
             return TryTransmiteAsync(communication, protocol.CodeInData(hashParameter, Parameter.Value,
-                    hasIndex, Parameter.Index, addressDevice, valueConverter, TransportLevel.ReadWriteMode.Write), 13)
+                    hasIndex, Parameter.Index, addressDevice, valueConverter, TransportLevel.ReadWriteMode.Write), JalmenexP.EndByte)
                 .ContinueWith(t =>
                 {
                     try

@@ -65,9 +65,9 @@ namespace Expressions
             var hasIndex = Parameter.HasIndex;
             var valueConverter = Parameter.ValueConverter;
 
-            // The request is coded in write mode and 13 is passed as the stop byte for the reply.
+            // The request is coded in write mode and the protocol's end byte ends the reply.
             return TryTransmiteAsync(communication, protocol.CodeInData(hashParameter, Parameter.Value,
-                    hasIndex, Parameter.Index, addressDevice, valueConverter, TransportLevel.ReadWriteMode.Write), 13)
+                    hasIndex, Parameter.Index, addressDevice, valueConverter, TransportLevel.ReadWriteMode.Write), JalmenexP.EndByte)
                 .ContinueWith(t =>
                 {
                     System.Collections.Generic.IList<byte> result;

@@ -80,7 +80,7 @@ namespace Expressions.Commands
 
             // Parameter.Value is passed to CodeInData in read mode as well.
             return TryTransmiteAsync(communication, protocol.CodeInData(hashParameter, Parameter.Value,
-                    hasIndex, Parameter.Index, addressDevice, valueConverter, TransportLevel.ReadWriteMode.Read), 13)
+                    hasIndex, Parameter.Index, addressDevice, valueConverter, TransportLevel.ReadWriteMode.Read), JalmenexP.EndByte)
                 .ContinueWith(t =>
                 {
                     // Failures in the transfer task are not wrapped here and surface as an
