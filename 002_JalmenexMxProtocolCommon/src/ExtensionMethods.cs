@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Text;
 
 namespace Jalmenex.MxProtocolCommon
 {
@@ -13,10 +12,7 @@ namespace Jalmenex.MxProtocolCommon
         /// </summary>
         public static string ReplaceAll(this string s, char[] separators, string newVal)
         {
-            string[] temp;
-
-            temp = s.Split(separators, StringSplitOptions.RemoveEmptyEntries);
-            return String.Join(newVal, temp);
+            return String.Join(newVal, s.Split(separators, StringSplitOptions.RemoveEmptyEntries));
         }
 
         /// <summary>
@@ -69,8 +65,7 @@ namespace Jalmenex.MxProtocolCommon
             var result = new ushort[value.Length / 2];
             for (int i = 0; i < result.Length; i++)
             {
-                ushort tmp = BitConverter.ToUInt16(value, i * 2);
-                result[i] = tmp;
+                result[i] = BitConverter.ToUInt16(value, i * 2);
             }
 
             return result;

@@ -124,6 +124,6 @@ public class MxDesCrypter : ICrypter
             xor2 += passwordBytes[i];
             xor2 -= (xor2 << 13) | (xor2 >> (32 - 13));
         }
-        return BitConverter.GetBytes(xor1).ToList().Concat(BitConverter.GetBytes(xor2)).ToArray();
+        return BitConverter.GetBytes(xor1).Concat(BitConverter.GetBytes(xor2)).ToArray();
     }
 }

@@ -14,9 +14,7 @@ public class DateConverter : BaseSimpleTypeConverter<DateTime>
     public override DateTime Convert(byte[] rawValue)
     {
         ulong secs = ConvertUnsigned(rawValue);
-        var result = ProtocolConstants.ProtocolStartTime.AddSeconds(secs);
-        result = result.Date;
-        return result;
+        return ProtocolConstants.ProtocolStartTime.AddSeconds(secs).Date;
     }
 
     public override byte[] ConvertBack(DateTime value)

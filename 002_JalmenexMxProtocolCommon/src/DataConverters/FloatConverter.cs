@@ -40,7 +40,7 @@ public class FloatConverter : IModbusValueConverter<double>
     {
         if (_dataLength < 5)
             return BitConverter.GetBytes((float)value).Skip(4 - _dataLength).ToArray();
-        return BitConverter.GetBytes(value).ToArray();
+        return BitConverter.GetBytes(value);
     }
 
     public double Update(byte[] rawValue, double oldValue) => Convert(rawValue);

@@ -18,32 +18,32 @@ public class StringConverter : BaseSimpleTypeConverter<string>
     {
         //я не люблю код такого вида, но более корректного решения
         //как распознать кодировку не нашёл
-        int modCode;
+        int codePage;
         try
         {
-            modCode = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentCulture.TwoLetterISOLanguageName].TableCode;
+            codePage = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentCulture.TwoLetterISOLanguageName].TableCode;
         }
         catch (KeyNotFoundException)
         {
-            modCode = 1251;
+            codePage = 1251;
         }
-        var encoding = Encoding.GetEncoding(modCode);
+        var encoding = Encoding.GetEncoding(codePage);
 
         return encoding.GetString(rawValue.ToArray()).ReplaceAll(InvalidCharacters.Characters, "");
     }
 
     public override byte[] ConvertBack(string value)
     {
-        int modCode;
+        int codePage;
         try
         {
-            modCode = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentCulture.TwoLetterISOLanguageName].TableCode;
+            codePage = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentCulture.TwoLetterISOLanguageName].TableCode;
         }
         catch (KeyNotFoundException)
         {
-            modCode = 1251;
+            codePage = 1251;
         }
-        var encoding = Encoding.GetEncoding(modCode);
+        var encoding = Encoding.GetEncoding(codePage);
         var bytes = encoding.GetBytes(value);
         if (bytes.Length < _dataLength)
         {

@@ -20,7 +20,7 @@ public class TimeConverter : BaseSimpleTypeConverter<TimeSpan>
     public override byte[] ConvertBack(TimeSpan value)
     {
         //мы игнорируем высокую точность
-        ulong dateToWrite = (ulong)value.TotalSeconds;
-        return ConvertBackUnsigned(dateToWrite);
+        ulong secondsToWrite = (ulong)value.TotalSeconds;
+        return ConvertBackUnsigned(secondsToWrite);
     }
 }

@@ -134,7 +134,7 @@ namespace Jalmenex.MxProtocolCommon.Services
         private ArchiveEntry CreateEntry(object[] rawEntry)
         {
             // Field order is expected to be timestamp, hex status, hex value, event code.
-            var dateMoment = (DateTime)rawEntry[0];
+            var dateTime = (DateTime)rawEntry[0];
             // If the status is not valid hex, null is returned and the entry is left out.
             if (!int.TryParse(rawEntry[1].ToString(),
                 NumberStyles.AllowHexSpecifier,
@@ -142,9 +142,9 @@ namespace Jalmenex.MxProtocolCommon.Services
                 return null;
 
             // The hex value is reversed, turning the text's big-endian digits into low byte first.
-            var valueIEnumerableByte = rawEntry[2].ToString().StringToByteArray().Reverse();
+            var value = rawEntry[2].ToString().StringToByteArray().Reverse();
             var eventCode = rawEntry[3].ToString();
-            return new ArchiveEntry(dateMoment, status.ToString(), valueIEnumerableByte, eventCode);
+            return new ArchiveEntry(dateTime, status.ToString(), value, eventCode);
         }
     }
 }

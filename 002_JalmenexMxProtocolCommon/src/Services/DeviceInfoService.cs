@@ -15,7 +15,7 @@ namespace Jalmenex.MxProtocolCommon.Services
 {
     public class DeviceInfoService : MxService, IMxDeviceInfoService
     {
-        // Дистиционарная карта:
+        // Словарь:
         // Item1: Название
         // Item2: Преобразователь: с типом String к другому типу
         private static readonly Dictionary<string, Tuple<string, Func<string, string>>> DeviceInfoesToUserFriendly
@@ -97,7 +97,7 @@ namespace Jalmenex.MxProtocolCommon.Services
                         string[] fields = fieldsParser.ReadFields();
                         // A name that parses as hex goes to the additional parameters with a byte
                         // value. Any other name goes to the main parameters as text.
-                        if (int.TryParse(fields[0], NumberStyles.AllowHexSpecifier, CultureInfo.CurrentCulture, out var intTest))
+                        if (int.TryParse(fields[0], NumberStyles.AllowHexSpecifier, CultureInfo.CurrentCulture, out _))
                             additionalParameters.Add(CreateAdditionalParameter(fields, additionalParamsLocalization));
                         else
                             mainParameters.Add(CreateMainParameter(fields));
@@ -116,9 +116,9 @@ namespace Jalmenex.MxProtocolCommon.Services
         private DeviceParameterInfo<IEnumerable<byte>> CreateAdditionalParameter(string[] fields, IDictionary<string, string> additionalParamsLocalization)
         {
             // The localization lookup falls back to the raw hex name.
-            var temp = additionalParamsLocalization != null && additionalParamsLocalization.ContainsKey(fields[0]) ?
+            var paramName = additionalParamsLocalization != null && additionalParamsLocalization.ContainsKey(fields[0]) ?
                 additionalParamsLocalization[fields[0]] : fields[0];
-            return new DeviceParameterInfo<IEnumerable<byte>>(temp,
+            return new DeviceParameterInfo<IEnumerable<byte>>(paramName,
                                                               fields[1].StringToByteArray().Reverse(),
                                                               fields[2]);
         }
