@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using ReplicationUtilite;
 using Windows.ReplicationUtility.InfrastructureLayer.Adapters;
-using Windows.ReplicationUtility.Properties;
 using Wintellect.Threading.AsyncProgModel;
 using Timer = System.Threading.Timer;
 
@@ -141,27 +137,27 @@ namespace Windows.ReplicationUtility
         public static Task FromAsyncEnumerator(this AsyncEnumerator ae, Func<AsyncEnumerator, IEnumerator<Int32>> asyncMethod)
         {
             var asyncEnumerator = new AsyncEnumerator();
-            return Task.Factory.FromAsync(asyncEnumerator.BeginExecute, asyncEnumerator.EndExecute, asyncMethod.Invoke(asyncEnumerator), (object)null);
+            return Task.Factory.FromAsync(asyncEnumerator.BeginExecute, asyncEnumerator.EndExecute, asyncMethod.Invoke(asyncEnumerator), null);
         }
 
         public static Task<T> FromAsyncEnumerator<T>(this AsyncEnumerator ae, Func<AsyncEnumerator<T>, IEnumerator<Int32>> asyncMethod)
         {
             var asyncEnumerator = new AsyncEnumerator<T>();
-            return Task.Factory.FromAsync(asyncEnumerator.BeginExecute, ar => asyncEnumerator.EndExecute((IAsyncResult)ar), asyncMethod.Invoke(asyncEnumerator), (object)null);
+            return Task.Factory.FromAsync(asyncEnumerator.BeginExecute, ar => asyncEnumerator.EndExecute(ar), asyncMethod.Invoke(asyncEnumerator), null);
         }
 
         public static Int32 WithAwaiter(this Task task, AsyncEnumerator ae)
         {
             if (task == null)
                 throw new ArgumentNullException("task");
-            task.ContinueWith(t => ae.End()((IAsyncResult)t), TaskContinuationOptions.ExecuteSynchronously);
+            task.ContinueWith(t => ae.End()(t), TaskContinuationOptions.ExecuteSynchronously);
             // Returns 1, the number of pending operations the AsyncEnumerator iterator yields.
             return 1;
         }
 
         public static Int32 WithAwaiter<T>(this Task<T> task, AsyncEnumerator<T> ae)
         {
-            task.ContinueWith(t => ae.End()((IAsyncResult)t), TaskContinuationOptions.ExecuteSynchronously);
+            task.ContinueWith(t => ae.End()(t), TaskContinuationOptions.ExecuteSynchronously);
             return 1;
         }
 

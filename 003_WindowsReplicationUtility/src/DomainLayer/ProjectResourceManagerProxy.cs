@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Resources;
 using Expressions;
-using ReplicationUtilite;
 
 namespace Windows.ReplicationUtility.DomainLayer
 {
@@ -24,14 +23,14 @@ namespace Windows.ReplicationUtility.DomainLayer
             if (_resourceDictionary == null)
             {
                 Assembly executingAssembly = Assembly.GetExecutingAssembly();
-                string manifestResourceName = executingAssembly.GetManifestResourceNames().FirstOrDefault(item => item.EndsWith("external.resources"));
+                string manifestResourceName = executingAssembly.GetManifestResourceNames().FirstOrDefault(item => item.EndsWith(Constants.ExternalResourcesFileName));
                 Stream stream = executingAssembly.GetManifestResourceStream(manifestResourceName);
                 // A missing embedded resource fails here, on the first lookup, rather than at
                 // construction.
                 if (stream == null)
                     throw new InvalidOperationException();
                 using (var resourceReader = new ResourceReader(stream))
-                    _resourceDictionary = resourceReader.GetDictionaryEntries().ToDictionary(key => key.Key.ToString(), element => element.Value);
+                    _resourceDictionary = resourceReader.GetDictionaryEntries().ToDictionary(entry => entry.Key.ToString(), entry => entry.Value);
             }
 
             object result;

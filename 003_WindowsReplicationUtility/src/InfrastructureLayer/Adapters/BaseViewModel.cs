@@ -24,8 +24,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
             // The lambda must be a plain member access such as () => Name, otherwise the cast
             // throws.
             var expression = (MemberExpression)action.Body;
-            string propertyName = expression.Member.Name;
-            return propertyName;
+            return expression.Member.Name;
         }
     }
 }

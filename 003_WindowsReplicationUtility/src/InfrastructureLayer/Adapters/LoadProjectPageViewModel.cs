@@ -169,8 +169,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         private Task StoreSilentToDeviceByJalmenex(IMainPresenter progress, SynchronizationContext syncContext, CancellationToken token)
         {
-            var processProgramCommand = new StoreProjectToDeviceService(_resourcesRepository, _device, progress, syncContext);
-            return processProgramCommand.StoreByJalmenex(_transmitter, token);
+            return new StoreProjectToDeviceService(_resourcesRepository, _device, progress, syncContext).StoreByJalmenex(_transmitter, token);
         }
 
         /// <summary>
@@ -222,8 +221,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
                 case 1:
                     // Uses the current synchronization context, which on the UI thread marshals
                     // progress updates back to the form.
-                    var processProgramCommand = new StoreProjectToDeviceService(_resourcesRepository, _device, mainPresenter, SynchronizationContext.Current);
-                    return processProgramCommand.StoreByJalmenex(_transmitter, token);
+                    return new StoreProjectToDeviceService(_resourcesRepository, _device, mainPresenter, SynchronizationContext.Current).StoreByJalmenex(_transmitter, token);
 
                 case 2:
                     var connection = CreateConnectionByDevice(_device);

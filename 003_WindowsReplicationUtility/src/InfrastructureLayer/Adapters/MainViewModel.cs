@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq.Expressions;
 using Forms = System.Windows.Forms;
 using System.Windows.Forms;
 using ReplicationUtilite.ApplicationLayer;
-using Windows.ReplicationUtility.Properties;
 
 namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 {
@@ -201,14 +199,14 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
             mainForm.Close();
         }
 
-        internal DialogResult ShowMessageBox(string content, MessageBoxButtons buttons, MessageBoxIcon image)
+        internal DialogResult ShowMessageBox(string content, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             var handler = MessageBoxShowing;
             // A subscriber is required; the answer comes back through args.Result, which the
             // handler must set synchronously.
             if (handler == null) throw new InvalidOperationException();
 
-            var args = new MessageBoxEventArgs { Content = content, MessageBoxButtons =buttons, Image = image };
+            var args = new MessageBoxEventArgs { Content = content, MessageBoxButtons =buttons, Icon = icon };
             handler(this, args);
             return args.Result;
         }
@@ -247,7 +245,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
     {
         private string _content;
         private MessageBoxButtons _messageBoxButtons;
-        private MessageBoxIcon _image;
+        private MessageBoxIcon _icon;
         private DialogResult _result;
 
         public DialogResult Result
@@ -268,10 +266,10 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
             set { _messageBoxButtons = value; }
         }
 
-        public MessageBoxIcon Image
+        public MessageBoxIcon Icon
         {
-            get { return _image; }
-            set { _image = value; }
+            get { return _icon; }
+            set { _icon = value; }
         }
     }
 }

@@ -16,7 +16,6 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
     using ReplicationUtilite.Factories;
     using ReplicationUtilite.DomainLayer;
     using ReplicationUtilite.DomainLayer.Jalmenex.General;
-    using ReplicationUtilite.InfrastructureLayer.Adapters;
     using ReplicationUtilite.ApplicationLayer;
 
     [ExcludeFromCodeCoverage]
@@ -31,7 +30,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
         private readonly SerialPort _serialPort;
         private readonly Device _device;
         private readonly IResourcesRepository _resourcesRepository;
-        private readonly IVerifyDeviceService _verificationDevice;
+        private readonly IVerifyDeviceService _verifyDeviceService;
         /// <summary>
         /// Holds validation messages keyed by property name. A null value means the property is
         /// valid, and the IDataErrorInfo indexer returns that null as "no error".
@@ -45,7 +44,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
         private string _deviceState;
         private string _portName;
         private CancellationTokenSource _cancellationTokenSource;
-        private string _deviceDescription;
+        private string _portDescription;
         private bool _isPasswordAccess;
         private string _address;
         private string _ipAddress;
@@ -60,10 +59,10 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
         private readonly IpConverter _ipConverter = new IpConverter();
 
         /// <summary>
-        /// transmitterFactory, serialPort and device are used without null checks, so passing null
+        /// transmitterSingleton, serialPort and device are used without null checks, so passing null
         /// for them fails with NullReferenceException rather than ArgumentNullException.
         /// </summary>
-        public PortSettingsViewModel(TransmitterLazySingleton transmitterFactory, SerialPort serialPort, Device device, IResourcesRepository resourcesRepository, IPortRepository portRepository, IModbusMasterFactory modbusMasterFactory, IDelayTimer delayTimer, IPage nextPage = null)
+        public PortSettingsViewModel(TransmitterLazySingleton transmitterSingleton, SerialPort serialPort, Device device, IResourcesRepository resourcesRepository, IPortRepository portRepository, IModbusMasterFactory modbusMasterFactory, IDelayTimer delayTimer, IPage nextPage = null)
             : base(nextPage)
         {
             if (resourcesRepository == null)
@@ -81,7 +80,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
                 throw new ArgumentNullException("modbusMasterFactory");
             }
 
-            _transmitterAgent = transmitterFactory.GetInstance();
+            _transmitterAgent = transmitterSingleton.GetInstance();
             _serialPort = serialPort;
             _device = device;
             _resourcesRepository = resourcesRepository;
@@ -89,7 +88,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
             _modbusMasterFactory = modbusMasterFactory;
             _delayTimer = delayTimer;
             _portName = _serialPort.PortName;
-            _verificationDevice = new VerifyDeviceService(resourcesRepository, new ReplicationUtilite.ApplicationLayer.ContainersVer2.ReadDeviceIdentificationService(), new ReadJalmenexDeviceIdentificationService());
+            _verifyDeviceService = new VerifyDeviceService(resourcesRepository, new ReplicationUtilite.ApplicationLayer.ContainersVer2.ReadDeviceIdentificationService(), new ReadJalmenexDeviceIdentificationService());
             _errors = new Dictionary<string, string>();
 
             _address = device.Address.ToString();
@@ -99,7 +98,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
             // Created last because it needs the verification service, the repositories and this
             // presenter, which must all be assigned first.
             this._startPollingDevice = new StartPollingDeviceService(_transmitterAgent, this._serialPort,
-                this._verificationDevice, this, this._resourcesRepository, this._modbusMasterFactory, this._delayTimer);
+                this._verifyDeviceService, this, this._resourcesRepository, this._modbusMasterFactory, this._delayTimer);
         }
 
         public string PortListLabel
@@ -239,15 +238,15 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         public string PortDescription
         {
-            get { return _deviceDescription; }
+            get { return _portDescription; }
             private set
             {
-                if (string.Equals(value, _deviceDescription, StringComparison.Ordinal))
+                if (string.Equals(value, _portDescription, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                _deviceDescription = value;
+                _portDescription = value;
                 this.OnPropertyChanged(() => this.PortDescription);
             }
         }

@@ -40,14 +40,14 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
         {
             // If the resource is missing, GetObject returns null and Convert.ToInt32 turns it into
             // 0; the same applies to the version getters below.
-            return Convert.ToInt32(_projectResourceManager.GetObject("CodePage"));
+            return Convert.ToInt32(_projectResourceManager.GetObject(Constants.CodePage));
         }
 
         public IEnumerable<AdditionalFile> GetAdditionalResourceFiles()
         {
             // Additional files are optional: when the resource is missing, an empty sequence is
             // returned instead of an error.
-            var bytes = (byte[]) _projectResourceManager.GetObject("AdditionalFiles");
+            var bytes = (byte[]) _projectResourceManager.GetObject(Constants.AdditionalFiles);
             if (bytes == null)
             {
                 return Enumerable.Empty<AdditionalFile>();
@@ -67,7 +67,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
         {
             // Unlike additional files, the parameters resource is required, so a missing one
             // throws.
-            var bytes = (byte[]) _projectResourceManager.GetObject("Parameters");
+            var bytes = (byte[]) _projectResourceManager.GetObject(Constants.ParametersResourceName);
             if (bytes == null)
             {
                 throw new InvalidOperationException(Resources.String2);
@@ -83,7 +83,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         public Stream GetFirmwareStream()
         {
-            var bytes = (byte[]) _projectResourceManager.GetObject("FirmwareStream");
+            var bytes = (byte[]) _projectResourceManager.GetObject(Constants.FirmwareStreamResourceName);
             if (bytes == null)
             {
                 throw new InvalidOperationException(Resources.FirmwareResourceNotFound);
@@ -95,7 +95,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         public byte[] GetUserProgramStream()
         {
-            var bytes = (byte[]) _projectResourceManager.GetObject("FramesStream");
+            var bytes = (byte[]) _projectResourceManager.GetObject(Constants.FramesStreamResourceName);
             if (bytes == null)
             {
                 throw new InvalidOperationException(Resources.String1);
@@ -106,20 +106,20 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         public UInt16 GetLoaderDeviceVersion()
         {
-            return Convert.ToUInt16(_projectResourceManager.GetObject("LoaderDeviceVersion"));
+            return Convert.ToUInt16(_projectResourceManager.GetObject(Constants.LoaderDeviceVersionName));
         }
 
         public UInt16 GetLoaderVersion()
         {
-            return Convert.ToUInt16(_projectResourceManager.GetObject("LoaderVersion"));
+            return Convert.ToUInt16(_projectResourceManager.GetObject(Constants.LoaderVersionName));
         }
 
         public string GetDeviceName()
         {
-            object deviceName = _projectResourceManager.GetObject("DeviceName");
+            object deviceName = _projectResourceManager.GetObject(Constants.DeviceName);
             if (deviceName == null)
             {
-                throw new InvalidOperationException(string.Format(Resources.ResourceNotDefined, "DeviceName"));
+                throw new InvalidOperationException(string.Format(Resources.ResourceNotDefined, Constants.DeviceName));
             }
 
             return deviceName.ToString();
@@ -127,10 +127,10 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         public string GetFirmwareVersion()
         {
-            object firmwareVersion = _projectResourceManager.GetObject("FirmwareVersion");
+            object firmwareVersion = _projectResourceManager.GetObject(Constants.FirmwareVersionName);
             if (firmwareVersion == null)
             {
-                throw new InvalidOperationException(string.Format(Resources.ResourceNotDefined, "FirmwareVersion"));
+                throw new InvalidOperationException(string.Format(Resources.ResourceNotDefined, Constants.FirmwareVersionName));
             }
 
             return firmwareVersion.ToString();
@@ -138,17 +138,17 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         public UInt16? GetFirmwareAddress()
         {
-            object value = _projectResourceManager.GetObject("FirmwareAddress");
+            object value = _projectResourceManager.GetObject(Constants.FirmwareAddressName);
             // Null is preserved to signal "no firmware address" instead of being turned into 0.
             return value == null ? null : (UInt16?)Convert.ToUInt16(value);
         }
 
         public string GetDevValue()
         {
-            object devValue = _projectResourceManager.GetObject("DevTagValue");
+            object devValue = _projectResourceManager.GetObject(Constants.DevTagValue);
             if (devValue == null)
             {
-                throw new InvalidOperationException(string.Format(Resources.ResourceNotDefined, "DevTagValue"));
+                throw new InvalidOperationException(string.Format(Resources.ResourceNotDefined, Constants.DevTagValue));
             }
 
             return devValue.ToString();
@@ -156,14 +156,14 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Adapters
 
         public Stream GetAlgorithmDescription()
         {
-            var bytes = (byte[]) _projectResourceManager.GetObject("AlgorithmDescription");
+            var bytes = (byte[]) _projectResourceManager.GetObject(Constants.AlgorithmDescriptionResourceName);
             // A missing description returns null, which callers treat as "nothing to show".
             return bytes == null ? null : new MemoryStream(bytes);
         }
 
         public Int32 GetDeviceContainersVersion()
         {
-            return Convert.ToInt32(_projectResourceManager.GetObject("ContainersVersion"));
+            return Convert.ToInt32(_projectResourceManager.GetObject(Constants.ContainersVersion));
         }
 
         public bool GetIsScpSupported()

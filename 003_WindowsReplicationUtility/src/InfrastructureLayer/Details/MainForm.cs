@@ -3,7 +3,6 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
     using System;
     using System.ComponentModel;
     using System.Diagnostics.CodeAnalysis;
-    using System.Drawing;
     using System.Windows.Forms;
 
     using Adapters;
@@ -108,7 +107,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
         private void OnMessageBoxShowing(object sender, MessageBoxEventArgs e)
         {
             // The answer is needed before the handler returns, so a worker thread waits for it.
-            Func<DialogResult> show = () => MessageBox.Show(this, e.Content, Resources.AppTitle, e.MessageBoxButtons, e.Image);
+            Func<DialogResult> show = () => MessageBox.Show(this, e.Content, Resources.AppTitle, e.MessageBoxButtons, e.Icon);
             e.Result = this.InvokeRequired ? (DialogResult)this.Invoke(show) : show();
         }
 

@@ -96,8 +96,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
                     return;
                 }
                 _progressValue = value;
-                var text = "progressValue=" + value;
-                Console.WriteLine(text);
+                Console.WriteLine("progressValue=" + value);
             }
         }
 
@@ -111,8 +110,7 @@ namespace Windows.ReplicationUtility.InfrastructureLayer.Details
                     return;
                 }
                 _progressMaxValue = value;
-                var text = "progressMaxValue=" + value;
-                Console.WriteLine(text);
+                Console.WriteLine("progressMaxValue=" + value);
             }
         }
 
