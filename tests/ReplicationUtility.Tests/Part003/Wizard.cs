@@ -100,7 +100,7 @@ namespace ReplicationUtility.Tests.Part003
             new ResourceManager("ReplicationUtilite.Properties.Resources", typeof(Device).Assembly).GetString(name);
 
         public static string PayloadsFolder([CallerFilePath] string here = "") =>
-            Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "003_WindowsReplicationUtility", "src", "Payloads");
+            Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "src", "Windows.ReplicationUtility", "Payloads");
 
         /// <summary>
         /// Runs the message loop (the pages put the WinForms context on this thread, and the view models

@@ -22,9 +22,9 @@ namespace ReplicationUtility.Tests.Scp
         private static ResourcesRepository ScpPayload()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "003_WindowsReplicationUtility"))) dir = dir.Parent;
+            while (!Directory.Exists(Path.Combine(dir.FullName, "src", "Windows.ReplicationUtility"))) dir = dir.Parent;
             return new ResourcesRepository(ResourceManager.CreateFileBasedResourceManager("scp",
-                Path.Combine(dir.FullName, "003_WindowsReplicationUtility", "src", "Payloads"), null));
+                Path.Combine(dir.FullName, "src", "Windows.ReplicationUtility", "Payloads"), null));
         }
 
         [Fact]
