@@ -28,10 +28,10 @@ public interface IVerifyDeviceService
     /// <param name="device">Устройство, к которому выполняется подключение.</param>
     /// <param name="master">Интерфейс мастера Modbus протокола.</param>
     /// <param name="connection">Класс, реализующий интерфейс IModbusConnection.</param>
-    /// <param name="getPasswordFromDevice">Сервис проверки пароля устройства.</param>
+    /// <param name="checkDevicePasswordService">Сервис проверки пароля устройства.</param>
     /// <param name="portSettingsPresenter">Презентер представления.</param>
     /// <param name="token">Токен отмены.</param>
     /// <returns>Task.</returns>
     Task VerifyByModbus(Device device, IModbusMaster master, IModbusConnection connection,
-        ICheckDevicePasswordService getPasswordFromDevice, IPortSettingsPresenter portSettingsPresenter, CancellationToken token);
+        ICheckDevicePasswordService checkDevicePasswordService, IPortSettingsPresenter portSettingsPresenter, CancellationToken token);
 }

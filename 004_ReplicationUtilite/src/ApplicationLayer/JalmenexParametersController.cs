@@ -35,7 +35,7 @@ namespace ReplicationUtilite.ApplicationLayer
                 // not interrupted.
                 token.ThrowIfCancellationRequested();
 
-                var rawResponse = transmitter.Transmite(protocol.CodeInData(parameter.Hash, null, parameter.HasIndex, -1, address, parameter.ValueConverter), 13);
+                var rawResponse = transmitter.Transmite(protocol.CodeInData(parameter.Hash, null, parameter.HasIndex, -1, address, parameter.ValueConverter), JalmenexProtocol.EndByte);
                 // An empty reply means the device is not connected, so decoding is never attempted
                 // on it.
                 if (rawResponse.Count == 0) throw new InvalidOperationException(Resources.DeviceNotConnected);
@@ -53,7 +53,7 @@ namespace ReplicationUtilite.ApplicationLayer
             {
                 token.ThrowIfCancellationRequested();
 
-                var rawResponse = transmitter.Transmite(protocol.CodeInData(parameter.Hash, parameter.Value, parameter.HasIndex, -1, address, parameter.ValueConverter, ReadWriteMode.Write), 13);
+                var rawResponse = transmitter.Transmite(protocol.CodeInData(parameter.Hash, parameter.Value, parameter.HasIndex, -1, address, parameter.ValueConverter, ReadWriteMode.Write), JalmenexProtocol.EndByte);
                 if (rawResponse.Count == 0) throw new InvalidOperationException(Resources.DeviceNotConnected);
 
                 // The value is replaced with the one the device echoes back, so it reflects what

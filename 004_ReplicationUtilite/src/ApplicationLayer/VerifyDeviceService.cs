@@ -35,14 +35,14 @@ public sealed class VerifyDeviceService : IVerifyDeviceService
     }
 
     public async Task VerifyByModbus(Device device, IModbusMaster master, IModbusConnection connection,
-        ICheckDevicePasswordService getPasswordFromDevice, IPortSettingsPresenter portSettingsPresenter,
+        ICheckDevicePasswordService checkDevicePasswordService, IPortSettingsPresenter portSettingsPresenter,
         CancellationToken token)
     {
         var identification = await _readDeviceIdentification.ReadByModbus(master, connection, token);
         CheckDeviceModel(identification);
-        portSettingsPresenter.IsPasswordAccess = await getPasswordFromDevice.IsPasswordAccess(connection, master, token);
+        portSettingsPresenter.IsPasswordAccess = await checkDevicePasswordService.IsPasswordAccess(connection, master, token);
         if (portSettingsPresenter.IsPasswordAccess &&
-            !await getPasswordFromDevice.CheckPassword(portSettingsPresenter.Password, connection, master, token))
+            !await checkDevicePasswordService.CheckPassword(portSettingsPresenter.Password, connection, master, token))
             throw new EnteredWrongPasswordException(Resources.PasswordIsWrong);
         device.Identification = identification;
     }

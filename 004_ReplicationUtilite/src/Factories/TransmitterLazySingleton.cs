@@ -1,4 +1,3 @@
-using ReplicationUtilite.Properties;
 using System;
 using System.IO.Ports;
 using TransportLevel;

@@ -1,6 +1,5 @@
 using Modbus.Device;
 using Jalmenex.MxProtocolCommon.Connections;
-using ReplicationUtilite.DomainLayer;
 
 namespace ReplicationUtilite.ApplicationLayer.ContainersVer2;
 

@@ -11,9 +11,9 @@ namespace ReplicationUtilite.ApplicationLayer.ContainersVer2;
 /// </summary>
 public interface IWriteFileByModbusService
 {
-    Task WriteUserProgram(IModbusMaster serialMaster, IModbusConnection modbusConnection,
+    Task WriteUserProgram(IModbusMaster master, IModbusConnection modbusConnection,
         string password, IMainPresenter mainPresenter, CancellationToken token);
 
-    Task WriteFirmware(IModbusMaster serialMaster, IModbusConnection modbusConnection,
+    Task WriteFirmware(IModbusMaster master, IModbusConnection modbusConnection,
         string password, IMainPresenter mainPresenter, CancellationToken token);
 }

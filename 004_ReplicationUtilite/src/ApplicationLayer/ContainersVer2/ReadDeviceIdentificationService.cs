@@ -1,4 +1,5 @@
 using Modbus.Device;
+using Jalmenex.MxProtocolCommon;
 using Jalmenex.MxProtocolCommon.Connections;
 using Jalmenex.MxProtocolCommon.DataConverters;
 using ReplicationUtilite.DomainLayer;
@@ -26,10 +27,10 @@ public class ReadDeviceIdentificationService : IReadDeviceIdentificationService
         // Name block starts at 0xF000; the version block follows at 0xF010, 16 registers later, so
         // the two do not overlap.
         var deviceName =
-            await ReadDeviceParameterFromRegistry(master, connection, 0xF000, 16, stringConverter, token);
+            await ReadDeviceParameterFromRegistry(master, connection, ProtocolConstants.DeviceNameRegistry, 16, stringConverter, token);
 
         var deviceFirmwareVersion =
-            await ReadDeviceParameterFromRegistry(master, connection, 0xF010, 16, stringConverter, token);
+            await ReadDeviceParameterFromRegistry(master, connection, ProtocolConstants.DeviceFirmwareVerRegistry, 16, stringConverter, token);
 
         return new DeviceIdentification(deviceName, deviceFirmwareVersion);
     }

@@ -18,7 +18,7 @@ public sealed class WriteFileByModbusService : IWriteFileByModbusService
         _resourcesRepository = resourcesRepository ?? throw new ArgumentNullException(nameof(resourcesRepository));
     }
 
-    public async Task WriteUserProgram(IModbusMaster serialMaster, IModbusConnection modbusConnection,
+    public async Task WriteUserProgram(IModbusMaster master, IModbusConnection modbusConnection,
         string password, IMainPresenter mainPresenter, CancellationToken token)
     {
         var additionalFiles = _resourcesRepository.GetAdditionalResourceFiles().ToArray();
@@ -39,12 +39,12 @@ public sealed class WriteFileByModbusService : IWriteFileByModbusService
         Task WriteFile(byte[] data, ushort address)
         {
             var before = written;
-            return modbusConnection.WriteFile(data, serialMaster, address, password, token,
+            return modbusConnection.WriteFile(data, master, address, password, token,
                 percent => mainPresenter.ProgressCurrentValue = (int)((100 * before + percent * data.Length) / total));
         }
     }
 
-    public async Task WriteFirmware(IModbusMaster serialMaster, IModbusConnection modbusConnection,
+    public async Task WriteFirmware(IModbusMaster master, IModbusConnection modbusConnection,
         string password, IMainPresenter mainPresenter, CancellationToken token)
     {
         byte[] firmware;
@@ -56,7 +56,7 @@ public sealed class WriteFileByModbusService : IWriteFileByModbusService
         }
 
         StartProgress(mainPresenter);
-        await new FirmwareServiceVersion4(modbusConnection).WriteFirmware(serialMaster, firmware, password, token,
+        await new FirmwareServiceVersion4(modbusConnection).WriteFirmware(master, firmware, password, token,
             percent => mainPresenter.ProgressCurrentValue = percent);
         mainPresenter.ProgressCurrentValue = 100;
     }

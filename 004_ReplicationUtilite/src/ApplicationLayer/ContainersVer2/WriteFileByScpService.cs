@@ -1,6 +1,6 @@
 using System.Text;
 using Expressions;
-using Renci.SshNet;
+using ReplicationUtilite.DomainLayer;
 using ReplicationUtilite.Properties;
 
 namespace ReplicationUtilite.ApplicationLayer.ContainersVer2;
@@ -50,7 +50,7 @@ public class WriteFileByScpService : IWriteFileByScpService
             await WriteAdditionalResourceFiles(additionalFiles, password, hostAddress, totalFilesSize, mainPresenter, token);
         using (var userProgram = new MemoryStream(userProgramData))
         {
-            await WriteFileAsync(userProgram, "current.prg", size =>
+            await WriteFileAsync(userProgram, DeviceFilesInfo.PrgFileName, size =>
                 UpdateUploadProgress(size, uploadedFilesSize, totalFilesSize, mainPresenter), password, hostAddress,
                 token);
             // Forced to 100 because the last callback may not land exactly on the total.
@@ -67,7 +67,7 @@ public class WriteFileByScpService : IWriteFileByScpService
         using (var firmware = _resourcesRepository.GetFirmwareStream())
         {
             var totalFileSize = firmware.Length;
-            await WriteFileAsync(firmware, "firmware.fw", size => UpdateUploadProgress(size, 0, totalFileSize, mainPresenter)
+            await WriteFileAsync(firmware, DeviceFilesInfo.FirmwareFileName, size => UpdateUploadProgress(size, 0, totalFileSize, mainPresenter)
                 , password, hostAddress, token);
             mainPresenter.ProgressCurrentValue = 100;
         }
@@ -79,20 +79,20 @@ public class WriteFileByScpService : IWriteFileByScpService
     {
         System.Diagnostics.Debug.WriteLine("Отправка файла Command");
         // The file content is the command text, encoded with the configured code page.
-        return WriteCommandFile("stopProgramm", "Command.file", password, hostAddress, token);
+        return WriteCommandFile(DeviceFilesInfo.DisableLogicCommandText, DeviceFilesInfo.CommandFileName, password, hostAddress, token);
     }
 
     private Task RebootDevice(string password, string hostAddress, CancellationToken token)
     {
         System.Diagnostics.Debug.WriteLine("Отправка файла Reboot");
-        return WriteCommandFile("I will restart the device now!", "Файл удалённой перезагрузки", password, hostAddress,
+        return WriteCommandFile(DeviceFilesInfo.RebootCommandText, DeviceFilesInfo.RebootFileName, password, hostAddress,
             token);
     }
 
-    private async Task WriteCommandFile(string commandName, string fileName, string password, string hostAddress,
+    private async Task WriteCommandFile(string commandText, string fileName, string password, string hostAddress,
         CancellationToken cancellationToken)
     {
-        using var stream = new MemoryStream(Encoding.GetEncoding(_codePage).GetBytes(commandName));
+        using var stream = new MemoryStream(Encoding.GetEncoding(_codePage).GetBytes(commandText));
         await WriteFileAsync(stream, fileName, null, password, hostAddress, cancellationToken);
     }
 

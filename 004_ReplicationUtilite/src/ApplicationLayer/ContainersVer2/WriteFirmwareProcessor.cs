@@ -1,4 +1,3 @@
-using Modbus.Device;
 using ReplicationUtilite.DomainLayer;
 
 namespace ReplicationUtilite.ApplicationLayer.ContainersVer2;
